@@ -2,13 +2,15 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
-public class XSLBuilderTests
+public class XSLBuilderTests : System.IDisposable
 {
     private const string XslHead = "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>";
     private const string ListXsl = XslHead
         + "<xsl:template match='/Objects'><List><xsl:for-each select='*'><Item type='{name()}' /></xsl:for-each></List></xsl:template>"
         + "</xsl:stylesheet>";
     private readonly string m_dir = Directory.CreateTempSubdirectory().FullName;
+
+    public void Dispose() => Directory.Delete(m_dir, true);
 
     private string Write(string name, string text)
     {
